@@ -1,6 +1,5 @@
 using System;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Interface.LegacyComInterops;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Interfaces;
 

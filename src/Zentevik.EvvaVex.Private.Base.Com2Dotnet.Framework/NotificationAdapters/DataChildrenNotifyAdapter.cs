@@ -2,12 +2,10 @@ using System;
 using System.Text;
 using Zentevik.EvvaVex.Public.Interfaces.Job;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.Repository;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Interface.LegacyComInterops;
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Public.Interfaces.Services.FSF;
-using Zentevik.EvvaVex.Private.Interfaces.COMComponents.Job;
 
 
 namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapters

@@ -1,7 +1,6 @@
 using System;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.DataAccess.DataObject;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Interfaces;
 
 namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListeners
 {

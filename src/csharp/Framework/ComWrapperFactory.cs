@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.Remoting;
 using System.Text;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Interface.WrapperExceptions;
 using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Private.Base.Utilities.Brokering;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;

@@ -27,7 +27,6 @@ using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.Services.ComponentControl;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.Services.ObjectBroker;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.FSF;
 using Zentevik.EvvaVex.Private.Base.Utilities;
-using Zentevik.EvvaVex.Private.Base.Utilities.BootStrapping;
 using Zentevik.EvvaVex.Private.Base.Utilities.Config;
 using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Base.Utilities.Threading;

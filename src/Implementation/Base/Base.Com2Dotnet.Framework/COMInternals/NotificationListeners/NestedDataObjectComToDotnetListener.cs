@@ -2,9 +2,7 @@ using System;
 
 using Zentevik.EvvaVex.Public.Exceptions;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.Service;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.DataAccess.DataObject;
-using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.PrimaryInteropAssemblies;
 using Zentevik.EvvaVex.Private.Interfaces;
 using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject;

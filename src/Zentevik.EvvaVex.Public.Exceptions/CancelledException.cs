@@ -1,0 +1,11 @@
+using System;
+
+namespace Zentevik.EvvaVex.Public.Exceptions
+{
+    public class CancelledException : Exception
+    {
+        public CancelledException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

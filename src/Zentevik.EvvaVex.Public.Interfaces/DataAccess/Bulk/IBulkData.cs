@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.Bulk
+{
+    public interface IBulkData
+    {
+    }
+}

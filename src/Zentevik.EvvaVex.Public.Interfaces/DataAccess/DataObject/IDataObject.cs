@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.DataAccess.DataObject
+{
+    public interface IDataObject
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.Job.Performer
+{
+    public enum PerformerStatus
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.Job.Queue
+{
+    public interface IJob
+    {
+    }
+}

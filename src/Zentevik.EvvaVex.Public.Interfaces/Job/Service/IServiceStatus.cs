@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.Job.Service
+{
+    public interface IServiceStatus
+    {
+    }
+}

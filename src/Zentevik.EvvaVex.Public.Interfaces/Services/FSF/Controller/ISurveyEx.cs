@@ -1,0 +1,6 @@
+namespace Zentevik.EvvaVex.Public.Interfaces.Services.FSF.Controller
+{
+    public interface ISurveyEx
+    {
+    }
+}

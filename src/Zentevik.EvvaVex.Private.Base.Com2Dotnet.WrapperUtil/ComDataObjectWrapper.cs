@@ -1,0 +1,12 @@
+using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework;
+using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.DataAccess.DataObject;
+
+namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
+{
+    /// <summary>
+    /// COM wrapper of a pure .NET data object.
+    /// </summary>
+    public class ComDataObjectWrapper : ComBaseWrapper, IPMSDataObject
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework;
+using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Ipms.Job.Queue;
+
+namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
+{
+    /// <summary>
+    /// COM wrapper of a pure .NET job queue.
+    /// </summary>
+    public class ComJobQueueWrapper : ComBaseWrapper, IPMSJobQueue
+    {
+    }
+}

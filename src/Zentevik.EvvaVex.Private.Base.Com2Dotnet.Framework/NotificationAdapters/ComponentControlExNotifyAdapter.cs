@@ -78,7 +78,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         try
                         {
                             ((COMComponentControlExEventHandler)invocationDelegates[index]).Invoke(
-                                ref ComUtils.IPMSJobQueueGuid,
+                                ref ComUtils.IPMSDataObjectGuid,
                                 comObj);
                         }
                         catch (Exception)

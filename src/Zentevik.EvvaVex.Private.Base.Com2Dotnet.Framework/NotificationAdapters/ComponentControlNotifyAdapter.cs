@@ -195,7 +195,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         try
                         {
                             ((COMComponentControlEventHandler)invocationDelegates[index]).Invoke(
-                                ref ComUtils.IPMSJobQueueGuid,
+                                ref ComUtils.IPMSDataObjectGuid,
                                 comObj);
                         }
                         catch (Exception)

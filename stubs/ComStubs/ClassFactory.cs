@@ -25,8 +25,6 @@ namespace ComStubs
     {
         public const uint CLSCTX_INPROC_SERVER = 0x1;
 
-        private const int CLASS_E_NOAGGREGATION = unchecked((int)0x80040110);
-
         private readonly Type type;
 
         [DllImport("ole32.dll")]
@@ -54,12 +52,6 @@ namespace ComStubs
         /// </summary>
         public int CreateInstance(IntPtr pUnkOuter, ref Guid riid, out IntPtr ppvObject)
         {
-            ppvObject = IntPtr.Zero;
-            if (pUnkOuter != IntPtr.Zero)
-            {
-                return CLASS_E_NOAGGREGATION;
-            }
-
             ICustomFactory customFactory = Attribute.GetCustomAttribute(type, typeof(ProxyAttribute), true) as ICustomFactory;
             object instance = customFactory != null ? customFactory.CreateInstance(type) : Activator.CreateInstance(type);
 

@@ -114,6 +114,25 @@ namespace Com2Dotnet.Tests
             Assert.Equal("True True False True False True False True True True False True False", RunOn(ApartmentState.STA, answers));
         }
 
+        [Fact]
+        public void ReleaseForIdentityReleasesOnlyTheCountAsked()
+        {
+            JobStub job = new JobStub();
+            Func<string> answers = () =>
+            {
+                IntPtr[] identities = new IntPtr[2];
+                ComUtils.GetIUnknownForObjectsForIdentity(new object[] { job, job }, 2, identities);
+                int held = Marshal.AddRef(identities[1]);
+                ComUtils.ReleaseForIdentity(identities, 1);
+                int left = Marshal.Release(identities[1]);
+                ComUtils.ReleaseForIdentity(identities[1]);
+                return (held - left).ToString();
+            };
+
+            Assert.Equal("2", RunOn(ApartmentState.MTA, answers));
+            Assert.Equal("2", RunOn(ApartmentState.STA, answers));
+        }
+
         private static string RunOn(ApartmentState apartment, Func<string> answers)
         {
             string result = null;

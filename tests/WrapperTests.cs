@@ -41,6 +41,19 @@ namespace Com2Dotnet.Tests
         }
 
         [Fact]
+        public void HyperArraysAreDerivedAndWrappedUnderTheirComponentType()
+        {
+            HyperArrayValueStub derived = new HyperArrayValueStub(), named = new HyperArrayValueStub();
+            using (InterfacePointer derivedPointer = new InterfacePointer(derived, ComUtils.IPMSDataAttributeValueGuid))
+            using (InterfacePointer namedPointer = new InterfacePointer(named, ComUtils.IPMSDataAttributeValueGuid))
+            {
+                Assert.Equal("CPMSHyperArray", PureDotnetWrapperFactory.RuntimeDeriveComponentType(derived));
+                Assert.Same(derived, Com.ComBehind(PureDotnetWrapperFactory.GetPureDotnetWrapperFor(derivedPointer.Pointer, "unknown")));
+                Assert.Same(named, Com.ComBehind(PureDotnetWrapperFactory.GetPureDotnetWrapperFor(namedPointer.Pointer, "CPMSHyperArray")));
+            }
+        }
+
+        [Fact]
         public void DataObjectsAreNarrowedToTheKindTheySupport()
         {
             PersistentDataObjectStub persistent = new PersistentDataObjectStub();
@@ -142,6 +155,24 @@ namespace Com2Dotnet.Tests
             Assert.Throws<ArgumentException>(() => ComUtils.returnPureAsRequestedCOMInterface(pureJob, ComUtils.IPMSJobQueueGuid, out none));
             ComUtils.returnPureAsRequestedCOMInterface(null, ComUtils.IPMSJobGuid, out none);
             Assert.Equal(IntPtr.Zero, none);
+        }
+
+        [Fact]
+        public void PureObjectsWithoutTheInterfaceGiveZeroInABatch()
+        {
+            PureJob first = new PureJob(), last = new PureJob();
+            IntPtr[] pointers = new IntPtr[3];
+            ComUtils.ReturnPureAsRequestedCOMInterfaces(new object[] { first, new PureDataObject(), last }, ComUtils.IPMSJobGuid, pointers);
+            try
+            {
+                Assert.Same(first, ((IComWrapper)Marshal.GetObjectForIUnknown(pointers[0])).PureDotnetObject);
+                Assert.Equal(IntPtr.Zero, pointers[1]);
+                Assert.Same(last, ((IComWrapper)Marshal.GetObjectForIUnknown(pointers[2])).PureDotnetObject);
+            }
+            finally
+            {
+                ComUtils.ReleaseArray(pointers);
+            }
         }
 
         [Fact]

@@ -71,4 +71,11 @@ namespace ComStubs
     public class LongValueStub : ComponentStub, IPMSDataAttributeValue, IPMSLong
     {
     }
+
+    /// <summary>
+    /// A data attribute value of kind hyper array.
+    /// </summary>
+    public class HyperArrayValueStub : ComponentStub, IPMSDataAttributeValue, IPMSHyperArray
+    {
+    }
 }

@@ -110,7 +110,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
   {
    if (hashCode == 0)
    {
-    hashCode = ((int)intPtrForIdentity);
+    hashCode = intPtrForIdentity.GetHashCode();
    }
    return hashCode;
   }

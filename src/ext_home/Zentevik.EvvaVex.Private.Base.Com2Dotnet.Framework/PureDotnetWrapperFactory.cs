@@ -54,7 +54,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
     public const string FLOATARRAY_TYPE                    = "CPMSFloatArray";
     public const string HIERARCHICALDATAOBJECT_TYPE        = "CPMSHierarchicalDataObject";
     public const string HYPER_TYPE                         = "CPMSHyper";
-    public const string HYPERARRAY_TYPE                    = "HYPERARRAY_TYPE";
+    public const string HYPERARRAY_TYPE                    = "CPMSHyperArray";
     public const string LONG_TYPE                          = "CPMSLong";
     public const string LONGARRAY_TYPE                     = "CPMSLongArray";
     public const string PERSISTENTDATAOBJECT_TYPE          = "CPMSPersistentDataObject";

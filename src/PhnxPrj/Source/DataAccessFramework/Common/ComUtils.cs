@@ -694,9 +694,16 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 
             for (int i = 0; i < min; i++)
             {
-                returnPureAsRequestedCOMInterface(pureObjects[i],
-                    iid,
-                    out comInterfaces[i]);
+                try
+                {
+                    returnPureAsRequestedCOMInterface(pureObjects[i],
+                        iid,
+                        out comInterfaces[i]);
+                }
+                catch (ArgumentException)
+                {
+                    comInterfaces[i] = IntPtr.Zero;
+                }
             }
 
         }
@@ -1154,7 +1161,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         {
             IntPtr iunknown = GetIUnknownForObjectForIdentity(aComObject);
 
-            int hashCode = iunknown.ToInt32();
+            int hashCode = iunknown.GetHashCode();
 
             ReleaseForIdentity(iunknown);
 
@@ -1293,11 +1300,12 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         internal sealed class ReleasesTask : EvvaVex.Private.Base.Utilities.Threading.Task
         {
             internal IntPtr[] pComIntPtrs;
+            internal int nrOfElements;
             public override void Run()
             {
                 try
                 {
-                    for (int i = 0; i < pComIntPtrs.Length; i++)
+                    for (int i = 0; i < nrOfElements; i++)
                         if (pComIntPtrs[i] != IntPtr.Zero)
                             Marshal.Release(pComIntPtrs[i]);
                 }
@@ -1340,6 +1348,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
             {
                 ReleasesTask task = new ReleasesTask();
                 task.pComIntPtrs = pUnks;
+                task.nrOfElements = lenght;
                 MtaThreadUtil.PerformTask(task);
             }
         }

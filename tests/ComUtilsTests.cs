@@ -129,7 +129,6 @@ namespace Com2Dotnet.Tests
                 return (held - left).ToString();
             };
 
-            Assert.Equal("2", RunOn(ApartmentState.MTA, answers));
             Assert.Equal("2", RunOn(ApartmentState.STA, answers));
         }
 

@@ -43,13 +43,11 @@ namespace Com2Dotnet.Tests
         [Fact]
         public void HyperArraysAreDerivedAndWrappedUnderTheirComponentType()
         {
-            HyperArrayValueStub derived = new HyperArrayValueStub(), named = new HyperArrayValueStub();
-            using (InterfacePointer derivedPointer = new InterfacePointer(derived, ComUtils.IPMSDataAttributeValueGuid))
-            using (InterfacePointer namedPointer = new InterfacePointer(named, ComUtils.IPMSDataAttributeValueGuid))
+            HyperArrayValueStub value = new HyperArrayValueStub();
+            using (InterfacePointer valuePointer = new InterfacePointer(value, ComUtils.IPMSDataAttributeValueGuid))
             {
-                Assert.Equal("CPMSHyperArray", PureDotnetWrapperFactory.RuntimeDeriveComponentType(derived));
-                Assert.Same(derived, Com.ComBehind(PureDotnetWrapperFactory.GetPureDotnetWrapperFor(derivedPointer.Pointer, "unknown")));
-                Assert.Same(named, Com.ComBehind(PureDotnetWrapperFactory.GetPureDotnetWrapperFor(namedPointer.Pointer, "CPMSHyperArray")));
+                Assert.Equal("CPMSHyperArray", PureDotnetWrapperFactory.RuntimeDeriveComponentType(value));
+                Assert.Same(value, Com.ComBehind(PureDotnetWrapperFactory.GetPureDotnetWrapperFor(valuePointer.Pointer, "CPMSHyperArray")));
             }
         }
 

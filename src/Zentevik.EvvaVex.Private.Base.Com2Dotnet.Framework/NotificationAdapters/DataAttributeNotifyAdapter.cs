@@ -93,7 +93,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
             uint[] tags,
             IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 0);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeAdded);
         }
 
         public void OnDataAttributeRemoved(
@@ -101,7 +101,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
             uint[] tags,
             IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 1);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeRemoved);
         }
 
         public void OnDataAttributeChanged(
@@ -109,7 +109,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
             uint[] tags,
             IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 2);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeChanged);
         }
 
         private void Notify(object dataObject, int tag, object dataAttribute, int type)
@@ -140,7 +140,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
 
                 switch (type)
                 {
-                    case 0:
+                    case dataAttributeAdded:
                         if (dataAttributeAddedDelegate != null)
                         {
                             dataAttributeAddedDelegate(
@@ -152,7 +152,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         }
                         break;
 
-                    case 1:
+                    case dataAttributeRemoved:
                         if (dataAttributeRemovedDelegate != null)
                         {
                             dataAttributeRemovedDelegate(
@@ -164,7 +164,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         }
                         break;
 
-                    case 2:
+                    case dataAttributeChanged:
                         if (dataAttributeChangedDelegate != null)
                         {
                             dataAttributeChangedDelegate(

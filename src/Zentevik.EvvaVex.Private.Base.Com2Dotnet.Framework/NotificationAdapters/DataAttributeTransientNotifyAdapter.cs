@@ -95,7 +95,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
            uint[] tags,
            IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 0);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeTransientAdded);
         }
 
         public void OnDataAttributeTransientRemoved(
@@ -103,7 +103,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
            uint[] tags,
            IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 1);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeTransientRemoved);
         }
 
         public void OnDataAttributeTransientChanged(
@@ -111,7 +111,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
            uint[] tags,
            IDataAttributeValue[] innerObjects)
         {
-            Notify(outerObject, (int)tags[0], innerObjects[0], 2);
+            Notify(outerObject, (int)tags[0], innerObjects[0], dataAttributeTransientChanged);
         }
 
         private void Notify(object dataObject, int tag, object dataAttribute, int type)
@@ -141,7 +141,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                 //call invoke on it passing the type cast object
                 switch (type)
                 {
-                    case 0:
+                    case dataAttributeTransientAdded:
                         if (dataAttributeTransientAddedDelegate != null)
                         {
                             dataAttributeTransientAddedDelegate(
@@ -153,7 +153,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         }
                         break;
 
-                    case 1:
+                    case dataAttributeTransientRemoved:
                         if (dataAttributeTransientRemovedDelegate != null)
                         {
                             dataAttributeTransientRemovedDelegate(
@@ -165,7 +165,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                         }
                         break;
 
-                    case 2:
+                    case dataAttributeTransientChanged:
                         if (dataAttributeTransientChangedDelegate != null)
                         {
                             dataAttributeTransientChangedDelegate(

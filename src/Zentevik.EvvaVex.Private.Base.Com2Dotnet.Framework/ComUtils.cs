@@ -1336,11 +1336,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
             }
         }
 
-        public static void ReleaseForIdentity(System.IntPtr[] pUnks, int lenght)
+        public static void ReleaseForIdentity(System.IntPtr[] pUnks, int length)
         {
             if (MtaThreadUtil.InMTAThread())
             {
-                for (int i = 0; i < lenght; i++)
+                for (int i = 0; i < length; i++)
                     if (pUnks[i] != IntPtr.Zero)
                         Marshal.Release(pUnks[i]);
             }
@@ -1348,7 +1348,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
             {
                 ReleasesTask task = new ReleasesTask();
                 task.pComIntPtrs = pUnks;
-                task.nrOfElements = lenght;
+                task.nrOfElements = length;
                 MtaThreadUtil.PerformTask(task);
             }
         }

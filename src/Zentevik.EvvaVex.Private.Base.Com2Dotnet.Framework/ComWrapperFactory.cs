@@ -246,15 +246,15 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
                 message.Append(cacheSize - inactive);
                 Log.LogInfo(LogEvent.COMWRAPPERFACTORY, message.ToString());
 
-                StringBuilder builder2 = new StringBuilder(100);
+                StringBuilder retainedTypes = new StringBuilder(100);
                 foreach (DictionaryEntry entry in topItems)
                 {
                     string type = (string)entry.Key;
                     int count = (int)entry.Value;
-                    builder2.Append(string.Format("Retained Type : {0}  Total number of instances : {1}", type, count));
-                    builder2.Append(Environment.NewLine);
+                    retainedTypes.Append(string.Format("Retained Type : {0}  Total number of instances : {1}", type, count));
+                    retainedTypes.Append(Environment.NewLine);
                 }
-                Log.LogInfo(LogEvent.COMWRAPPERFACTORYDETAILS, builder2.ToString());
+                Log.LogInfo(LogEvent.COMWRAPPERFACTORYDETAILS, retainedTypes.ToString());
             }
 
             if (inactive > 0)
@@ -277,13 +277,13 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
                 }
             }
 
-            int count2;
+            int removedCount;
             lock (innerToWrapperCache)
             {
-                count2 = removedWrappersCount;
+                removedCount = removedWrappersCount;
                 removedWrappersCount = 0;
             }
-            return (count2 / GarbageCollector.WrapperToGcHintRatio) + (forceGCNeeded ? GarbageCollector.GcSuggestThreshold : 0);
+            return (removedCount / GarbageCollector.WrapperToGcHintRatio) + (forceGCNeeded ? GarbageCollector.GcSuggestThreshold : 0);
         }
 
         #endregion

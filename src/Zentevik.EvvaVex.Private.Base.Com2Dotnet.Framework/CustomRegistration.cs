@@ -25,15 +25,15 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         rkeyClsid = rkeyClsid.OpenSubKey( "CLSID", true );
         if( register )
         {
-         RegistryKey regKey = rkeyClsid.CreateSubKey( clsidString );
-         regKey.SetValue( "AppID", appidString );
-         RegistryKey clsidKey = rkeyAppId.CreateSubKey( appidString );
-         clsidKey.SetValue( "", appidDesc );
-         clsidKey.SetValue( "DllSurrogate", "\0" );
+         RegistryKey clsidKey = rkeyClsid.CreateSubKey( clsidString );
          clsidKey.SetValue( "AppID", appidString );
-         clsidKey.SetValue( "RunAs", "Interactive User" );
+         RegistryKey appIdKey = rkeyAppId.CreateSubKey( appidString );
+         appIdKey.SetValue( "", appidDesc );
+         appIdKey.SetValue( "DllSurrogate", "\0" );
+         appIdKey.SetValue( "AppID", appidString );
+         appIdKey.SetValue( "RunAs", "Interactive User" );
+         appIdKey.Close();
          clsidKey.Close();
-         regKey.Close();
         }
         else
         {

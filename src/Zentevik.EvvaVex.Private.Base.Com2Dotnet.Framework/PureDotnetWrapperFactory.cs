@@ -965,7 +965,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
       DictionaryEntry de;
       object obj = null,
         comObject = null,
-        hybObject = null;
+        cacheEntry = null;
 
       OrderedCollection keys = new OrderedCollection();
       IDictionaryEnumerator enumerator = null;
@@ -981,11 +981,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           obj = null;
           de = enumerator.Entry;
 
-          hybObject = de.Value;
+          cacheEntry = de.Value;
 
-          if (hybObject != null)
+          if (cacheEntry != null)
           {
-            obj = ((WeakReference)hybObject).Target;
+            obj = ((WeakReference)cacheEntry).Target;
           }
 
           if (obj == null)
@@ -994,7 +994,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           }
         }
       }
-      catch (System.OutOfMemoryException vn)
+      catch (System.OutOfMemoryException e)
       {
         // WARNING
         // OutOfMemory exception in DotNet cannot be caught successfully !!!! .NET Runtime instead shuts down
@@ -1002,7 +1002,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         outOfMemorySuggestGCCollect = true;
         Log.LogInfo(LogEvent.COMWRAPPERFACTORY,
           "out of memory exception occured, forcing garbage collection",
-          vn);
+          e);
       }
       catch (Exception e)
       {
@@ -1031,10 +1031,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           {
             lock (notifyListenersCache)
             {
-              hybObject = notifyListenersCache[comObject];
-              if (hybObject != null)
+              cacheEntry = notifyListenersCache[comObject];
+              if (cacheEntry != null)
               {
-                obj = ((WeakReference)hybObject).Target;
+                obj = ((WeakReference)cacheEntry).Target;
               }
 
               if (obj == null)
@@ -1068,10 +1068,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           WrapperCount++;
 
           comObject = externComToWrapperCacheKeysList[i];
-          hybObject = externComToWrapperCache[comObject];
-          if (hybObject != null)
+          cacheEntry = externComToWrapperCache[comObject];
+          if (cacheEntry != null)
           {
-            if (((WeakReference)hybObject).Target == null)
+            if (((WeakReference)cacheEntry).Target == null)
             {
               keys.Add(comObject);
             }
@@ -1088,7 +1088,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           }
         }
       }
-      catch (System.OutOfMemoryException vn)
+      catch (System.OutOfMemoryException e)
       {
         // WARNING
         // OutOfMemory exception in DotNet cannot be caught successfully !!!! .NET Runtime instead shuts down
@@ -1096,7 +1096,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         outOfMemorySuggestGCCollect = true;
         Log.LogInfo(LogEvent.COMWRAPPERFACTORY,
           "out of memory exception occured, forcing garbage collection",
-          vn);
+          e);
       }
       catch (Exception e)
       {
@@ -1125,9 +1125,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 
           foreach (DictionaryEntry res in htResults)
           {
-            String strTyppeName = (String)res.Key;
+            String strTypeName = (String)res.Key;
             int iTypeCount = (int)res.Value;
-            sbHashResults.Append(String.Format("Retained Type : {0}  Total number of instances : {1}", strTyppeName, iTypeCount));
+            sbHashResults.Append(String.Format("Retained Type : {0}  Total number of instances : {1}", strTypeName, iTypeCount));
             sbHashResults.Append(Environment.NewLine);
           }
           Log.LogInfo(LogEvent.PUREDOTNETFACTORYDETAILS, sbHashResults.ToString());
@@ -1141,11 +1141,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
           {
             lock (externComToWrapperCache)
             {
-              hybObject = externComToWrapperCache[comObject];
+              cacheEntry = externComToWrapperCache[comObject];
 
-              if (hybObject != null)
+              if (cacheEntry != null)
               {
-                obj = ((WeakReference)hybObject).Target;
+                obj = ((WeakReference)cacheEntry).Target;
 
                 if (obj == null)
                 {

@@ -194,13 +194,13 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 					&& riid2.Equals(ComUtils.IPMSJobGuid))
 				{
 					// Get .NET wrappers for this COM object.
-					object jobQueuePrimaryInteropAssembly;
-					object jobPrimaryInteropAssembly;
+					object jobQueueObject;
+					object jobObject;
 					PureDotnetWrapperFactory.GetPureDotnetWrappersFor(
 						pIJobQueuePtr, "CPMSJobQueue", 
-						out jobQueuePrimaryInteropAssembly, 
+						out jobQueueObject, 
 						pIJobPtr, "CPMSJob",
-						out jobPrimaryInteropAssembly);
+						out jobObject);
 
 					// Acquire a lock for the key components.
 					lock(listenerLockObject)
@@ -208,8 +208,8 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						// Notify Dot Net event hanlders that event has occurred.
 						if(jobQueueAddedEventDelegate != null)
 						{
-							jobQueueAddedEventDelegate((IJobQueue)jobQueuePrimaryInteropAssembly, 
-								(IJob)jobPrimaryInteropAssembly);
+							jobQueueAddedEventDelegate((IJobQueue)jobQueueObject, 
+								(IJob)jobObject);
 						}
 
 					}
@@ -272,13 +272,13 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 					&& riid2.Equals(ComUtils.IPMSJobGuid))
 				{
 					// Get .NET wrappers for this COM object.
-					object jobQueuePrimaryInteropAssembly;
-					object jobPrimaryInteropAssembly;
+					object jobQueueObject;
+					object jobObject;
 					PureDotnetWrapperFactory.GetPureDotnetWrappersFor(
 						pIJobQueuePtr, "CPMSJobQueue", 
-						out jobQueuePrimaryInteropAssembly, 
+						out jobQueueObject, 
 						pIJobPtr, "CPMSJob",
-						out jobPrimaryInteropAssembly);
+						out jobObject);
 
 					// Acquire a lock for the key components.
 					lock(listenerLockObject)
@@ -286,8 +286,8 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						// Notify Dot Net event hanlders that event has occurred.
 						if(jobQueueRemovedEventDelegate != null)
 						{
-							jobQueueRemovedEventDelegate((IJobQueue)jobQueuePrimaryInteropAssembly, 
-								(IJob)jobPrimaryInteropAssembly);
+							jobQueueRemovedEventDelegate((IJobQueue)jobQueueObject, 
+								(IJob)jobObject);
 						}
 
 					}

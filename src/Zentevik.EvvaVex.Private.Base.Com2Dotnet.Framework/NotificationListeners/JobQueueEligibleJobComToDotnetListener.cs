@@ -102,13 +102,13 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 					&& riid2.Equals(ComUtils.IPMSJobGuid))
 				{
 					// Get .NET wrappers for this COM object.
-					object jobQueuePrimaryInteropAssembly;
-					object jobPrimaryInteropAssembly;
+					object jobQueueObject;
+					object jobObject;
 					PureDotnetWrapperFactory.GetPureDotnetWrappersFor(
 						pIJobQueuePtr, "CPMSJobQueue", 
-						out jobQueuePrimaryInteropAssembly, 
+						out jobQueueObject, 
 						pIJobPtr, "CPMSJob",
-						out jobPrimaryInteropAssembly);
+						out jobObject);
 
 					// Acquire a lock for the key components.
 					lock(listenerLockObject)
@@ -117,8 +117,8 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						if(jobQueueEligibleJobEventDelegate != null)
 						{
 							jobQueueEligibleJobEventDelegate(
-								(IJobQueue)jobQueuePrimaryInteropAssembly, 
-								(IJob)jobPrimaryInteropAssembly);
+								(IJobQueue)jobQueueObject, 
+								(IJob)jobObject);
 						}
 
 					}

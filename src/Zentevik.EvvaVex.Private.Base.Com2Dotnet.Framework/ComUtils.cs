@@ -1115,14 +1115,14 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
                 if (obj1 != null)
                 {
                     ptr1 =
-                        (IntPtr)Marshal.GetIUnknownForObject(obj1);
+                        Marshal.GetIUnknownForObject(obj1);
                     Marshal.Release(ptr1);
                 }
                 IntPtr ptr2 = IntPtr.Zero;
                 if (obj2 != null)
                 {
                     ptr2 =
-                        (IntPtr)Marshal.GetIUnknownForObject(obj2);
+                        Marshal.GetIUnknownForObject(obj2);
                     Marshal.Release(ptr2);
                 }
                 return (ptr1 == ptr2);
@@ -1194,9 +1194,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 
         public static int Release(System.IntPtr pUnk)
         {
-            int rest =
-                (pUnk == IntPtr.Zero) ? 0 : Marshal.Release(pUnk);
-            return rest;
+            return (pUnk == IntPtr.Zero) ? 0 : Marshal.Release(pUnk);
         }
 
         #endregion

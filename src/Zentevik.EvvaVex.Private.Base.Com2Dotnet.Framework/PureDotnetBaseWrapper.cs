@@ -43,8 +43,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
    hashCode = 0;
    PureDotnetWrapperFactory.ReleaseWrapperObject(comExternObject);
    comExternObject = externCOMObject;
-   IDotnetWrapper retVal = PureDotnetWrapperFactory.CacheWrapperObject(comExternObject, this, ref intPtrForIdentity);
-   return retVal;
+   return PureDotnetWrapperFactory.CacheWrapperObject(comExternObject, this, ref intPtrForIdentity);
   }
 
   /// <summary>

@@ -431,7 +431,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         if (LogEvent.PUREDOTNETWRAPPERFACTORY.isOn)
         {
           Log.LogInfo(LogEvent.PUREDOTNETWRAPPERFACTORY, "getPureDotnetWrapperFor: componentType is " + componentType +
-            ", actualCompType is " + (actualCompType != null ? (String)actualCompType : "<null>"));
+            ", actualCompType is " + (actualCompType != null ? actualCompType : "<null>"));
         }
 
         // set return value

@@ -16,7 +16,7 @@ namespace Com2Dotnet.Tests
 {
     public class DataControlStub : ComponentStub, IPMSDataControl { }
 
-    // J10: .NET events reach COM delegates with interface pointers of the pure objects' COM wrappers.
+    // .NET events reach COM delegates with interface pointers of the pure objects' COM wrappers.
     public class AdapterTests
     {
         private readonly List<string> seen = new List<string>();

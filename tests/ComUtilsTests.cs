@@ -19,7 +19,7 @@ namespace Com2Dotnet.Tests
     {
         private const int E_FAIL = -2147467259;
 
-        // J4: HRESULTs of COM calls become product exceptions and back.
+        // HRESULTs of COM calls become product exceptions and back.
         [Theory]
         [InlineData(E_FAIL, typeof(FailException), typeof(FailException))]
         [InlineData(-2147188216, typeof(CancelledException), typeof(FailException))]
@@ -79,7 +79,7 @@ namespace Com2Dotnet.Tests
             }
         }
 
-        // J5: identity answers are the same on an MTA thread and on an STA thread.
+        // Identity answers are the same on an MTA thread and on an STA thread.
         [Fact]
         public void IdentityAnswersAreTheSameOnMtaAndStaThreads()
         {
@@ -142,7 +142,7 @@ namespace Com2Dotnet.Tests
             return result;
         }
 
-        // J12: call tracing follows the flag files and the COMCALLSTRACER switch of the Wall.
+        // Call tracing follows the flag files and the COMCALLSTRACER switch of the Wall.
         [Fact]
         public void EntryExitLoggingFollowsFlagFilesAndTheTracerSwitch()
         {
@@ -189,7 +189,7 @@ namespace Com2Dotnet.Tests
             }
         }
 
-        // J13: arrays of pure objects for COM friendly calls.
+        // Arrays of pure objects for COM friendly calls.
         [Fact]
         public void ArraysAreConvertedToPureInterfaces()
         {

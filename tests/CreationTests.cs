@@ -37,7 +37,7 @@ namespace Com2Dotnet.Tests
             return type.FullName + ", " + type.Assembly.GetName().Name;
         }
 
-        // J6: COM objects are created by identifier through the COM runtime's class registry.
+        // COM objects are created by identifier through the COM runtime's class registry.
         [Fact]
         public void RegisteredClassesAreCreatedInTheContextAsked()
         {
@@ -62,7 +62,7 @@ namespace Com2Dotnet.Tests
             Assert.IsType<InProcJob>(runtimeDerive.GetDecoratedClassObject(InProcJobId, true));
         }
 
-        // J7: COM wrappers decorate one pure object each.
+        // COM wrappers decorate one pure object each.
         [Fact]
         public void ComWrappersDecorateOnePureObject()
         {
@@ -97,7 +97,7 @@ namespace Com2Dotnet.Tests
             Assert.Throws<FailException>(() => ((SingletonJobWrapper)first).SetDecoratedClassIdentifier("No.Such.Class"));
         }
 
-        // J11: surrogate registration in the registry (Mono's registry stands in for Windows').
+        // Surrogate registration in the registry (Mono's registry stands in for Windows').
         [Fact]
         public void SurrogateRegistrationWritesAndRemovesTheAppId()
         {

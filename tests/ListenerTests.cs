@@ -25,7 +25,7 @@ namespace Com2Dotnet.Tests
     public class PureConfigureFunction : IConfigureFunction { }
     public class PureFSPController : IFSPController { }
 
-    // J8, J9: COM notifications reach .NET delegates through real connection points.
+    // COM notifications reach .NET delegates through real connection points.
     public class ListenerTests : IDisposable
     {
         private const int E_FAIL = -2147467259;
@@ -505,7 +505,7 @@ namespace Com2Dotnet.Tests
             AssertSeen("controller True result");
         }
 
-        // J8: advising and unadvising.
+        // Advising and unadvising.
         [Fact]
         public void UnadvisedListenersHearNothingMore()
         {
@@ -524,7 +524,7 @@ namespace Com2Dotnet.Tests
             new JobComToDotnetListener(new object(), ref ComUtils.IPMSJobNotifyGuid).Unadvise();
         }
 
-        // J9: the error path of a notification with the wrong IID.
+        // The error path of a notification with the wrong IID.
         [Fact]
         public void WrongIidsAreRefusedWithTheParsedComException()
         {

@@ -17,7 +17,7 @@ namespace Com2Dotnet.Tests
 {
     public class WrapperTests
     {
-        // J1: COM object -> pure .NET wrapper.
+        // COM object -> pure .NET wrapper.
         [Fact]
         public void ComObjectsGetOnePureWrapperEach()
         {
@@ -128,7 +128,7 @@ namespace Com2Dotnet.Tests
             ComUtils.Release(ourWrapper);
         }
 
-        // J2: pure .NET object -> COM.
+        // Pure .NET object -> COM.
         [Fact]
         public void PureObjectsGetOneComWrapperEach()
         {
@@ -197,7 +197,7 @@ namespace Com2Dotnet.Tests
             }
         }
 
-        // J3: cache cleanup. Mono scans stacks conservatively: wrappers to be collected are made on a thread of their own.
+        // Cache cleanup. Mono scans stacks conservatively: wrappers to be collected are made on a thread of their own.
         private static WeakReference MakeAndForget(Func<object> make)
         {
             WeakReference reference = null;

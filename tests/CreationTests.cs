@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using ComStubs;
 using Microsoft.Win32;
 using Xunit;
@@ -22,6 +23,15 @@ namespace Com2Dotnet.Tests
     [CPMSSingletonProxy, Guid("6f1b1a52-8f0e-4d3a-9d6c-1c2b3a4d5e03")]
     public class SingletonJobWrapper : ComSingletonBaseWrapper, IPMSJob { }
 
+    [CPMSSingletonProxy, Guid("6f1b1a52-8f0e-4d3a-9d6c-1c2b3a4d5e04")]
+    public class SlowSingletonJobWrapper : ComSingletonBaseWrapper, IPMSJob
+    {
+        public SlowSingletonJobWrapper()
+        {
+            Thread.Sleep(200);
+        }
+    }
+
     public class CreationTests
     {
         private static readonly string InProcJobId = Identifier(typeof(InProcJob));
@@ -30,6 +40,7 @@ namespace Com2Dotnet.Tests
         {
             ClassFactory.Register(typeof(InProcJob), ClassFactory.CLSCTX_INPROC_SERVER);
             ClassFactory.Register(typeof(SingletonJobWrapper), ClassFactory.CLSCTX_INPROC_SERVER);
+            ClassFactory.Register(typeof(SlowSingletonJobWrapper), ClassFactory.CLSCTX_INPROC_SERVER);
         }
 
         private static string Identifier(Type type)
@@ -95,6 +106,13 @@ namespace Com2Dotnet.Tests
             Assert.IsType<SingletonJobWrapper>(first);
             Assert.Same(first, second);
             Assert.Throws<FailException>(() => ((SingletonJobWrapper)first).SetDecoratedClassIdentifier("No.Such.Class"));
+
+            object[] activated = new object[2];
+            Thread other = new Thread(() => activated[1] = ComUtils.GetDecoratedClassIdentifier(Identifier(typeof(SlowSingletonJobWrapper)), true));
+            other.Start();
+            activated[0] = ComUtils.GetDecoratedClassIdentifier(Identifier(typeof(SlowSingletonJobWrapper)), true);
+            other.Join();
+            Assert.Same(activated[0], activated[1]);
         }
 
         // Surrogate registration in the registry (Mono's registry stands in for Windows').

@@ -33,11 +33,14 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         {
             MarshalByRefObject roSingleton = null;
 
-            if (false == singletonInstances.TryGetValue(serverType, out roSingleton))
+            lock (singletonInstances)
             {
-                roSingleton = Activator.CreateInstance(serverType) as MarshalByRefObject;
+                if (false == singletonInstances.TryGetValue(serverType, out roSingleton))
+                {
+                    roSingleton = Activator.CreateInstance(serverType) as MarshalByRefObject;
 
-                singletonInstances[serverType] = roSingleton;
+                    singletonInstances[serverType] = roSingleton;
+                }
             }
 
             return roSingleton;

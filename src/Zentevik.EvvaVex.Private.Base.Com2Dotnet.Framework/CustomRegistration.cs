@@ -44,6 +44,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
          if( clsidKey != null )
          {
              clsidKey.DeleteValue( "AppID", false );
+             clsidKey.Close();
          }
         }
         rkeyClsid.Close();

@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using ComStubs;
 using Xunit;
 using Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework;
@@ -164,6 +167,24 @@ namespace Com2Dotnet.Tests
 
             AssertSeen("added IPMSJobQueue:queue IPMSJob:job", "removed IPMSJobQueue:queue IPMSJob:job",
                 "status IPMSJobQueue:queue 1", "status IPMSJobQueue:queue 0");
+
+            // a job whose COM object is no IPMSJob fails the notification, which is traced as left once
+            JobWrapper notAJob = new JobWrapper();
+            notAJob.SetExternalCOMObject(new JobQueueStub());
+            Hashtable logFlags = (Hashtable)typeof(ComUtils).GetField("logFlags", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            logFlags["IPMSJobQueueNotify"] = true;
+            try
+            {
+                using (TraceCapture trace = new TraceCapture())
+                {
+                    adapter.AdoptedJobAddedEvent(queue, notAJob);
+                    Assert.Single(Regex.Matches(trace.Text, "was called : JobQueueNotifyAdapter.JobQueueJobAdded"));
+                }
+            }
+            finally
+            {
+                logFlags.Remove("IPMSJobQueueNotify");
+            }
         }
 
         [Fact]
@@ -394,6 +415,12 @@ namespace Com2Dotnet.Tests
             DataRepositoryNotifyAdapter repositoryAdapter = new DataRepositoryNotifyAdapter();
             repositoryAdapter.DataCreatedDelegate += (n, list) => fail();
             repositoryAdapter.DataCreatedDelegate += (n, list) => See("created");
+            ComponentControlNotifyAdapter controlAdapter = new ComponentControlNotifyAdapter();
+            controlAdapter.ValueChangedActivatedDelegate += (ref Guid a, IntPtr b) => fail();
+            controlAdapter.ValueChangedActivatedDelegate += (ref Guid a, IntPtr b) => See("activated");
+            DataChildrenNotifyAdapter childrenAdapter = new DataChildrenNotifyAdapter();
+            childrenAdapter.DataChildrenCreatedDelegate += (parent, n, list) => fail();
+            childrenAdapter.DataChildrenCreatedDelegate += (parent, n, list) => See("children");
             Action notifyAll = () =>
             {
                 jobAdapter.AdoptedEvent(job, 0, 1, 2);
@@ -402,27 +429,16 @@ namespace Com2Dotnet.Tests
                 eligibleAdapter.AoptedEvent(queue, job);
                 exitAdapter.AdoptedExitedEvent(result);
                 repositoryAdapter.AdoptedDataCreatedEvent(new[] { "a" });
+                controlAdapter.AdoptedActivatedEvent(result);
+                childrenAdapter.AdoptedDataChildrenCreatedEvent("p", new[] { "a" });
             };
 
             notifyAll();
             notifyAll();
 
             AssertSeen("failing", "job", "failing", "added", "failing", "removed", "failing", "eligible", "failing", "exited", "failing", "created",
-                "job", "added", "removed", "eligible", "exited", "created");
-
-            // these two drop the failing delegate for the notification at hand only
-            seen.Clear();
-            ComponentControlNotifyAdapter controlAdapter = new ComponentControlNotifyAdapter();
-            controlAdapter.ValueChangedActivatedDelegate += (ref Guid a, IntPtr b) => fail();
-            controlAdapter.ValueChangedActivatedDelegate += (ref Guid a, IntPtr b) => See("activated");
-            DataChildrenNotifyAdapter childrenAdapter = new DataChildrenNotifyAdapter();
-            childrenAdapter.DataChildrenCreatedDelegate += (parent, n, list) => fail();
-            childrenAdapter.DataChildrenCreatedDelegate += (parent, n, list) => See("children");
-
-            controlAdapter.AdoptedActivatedEvent(result);
-            childrenAdapter.AdoptedDataChildrenCreatedEvent("p", new[] { "a" });
-
-            AssertSeen("failing", "activated", "failing", "children");
+                "failing", "activated", "failing", "children",
+                "job", "added", "removed", "eligible", "exited", "created", "activated", "children");
         }
     }
 }

@@ -204,6 +204,24 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                             removedCount++;
                         }
                     }
+                    if (removedCount > 0)
+                    {
+                        switch (type)
+                        {
+                            case NotificationType.componentInitialized:
+                                valueChangedInitializedDelegate = notifyDelegate;
+                                break;
+                            case NotificationType.componentActivate:
+                                valueChangedActivatedDelegate = notifyDelegate;
+                                break;
+                            case NotificationType.componentDeactivated:
+                                valueChangedDeactivatedDelegate = notifyDelegate;
+                                break;
+                            case NotificationType.componentShutdownCompleted:
+                                valueChangedShutdownCompletedDelegate = notifyDelegate;
+                                break;
+                        }
+                    }
                     if (LogEvent.comNotification.isOn && removedCount > 0)
                     {
                         string wMsg = string.Format("Exception while notifying {0}; removed total {1} listeners from list",

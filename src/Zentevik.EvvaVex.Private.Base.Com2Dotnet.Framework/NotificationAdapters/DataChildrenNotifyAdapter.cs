@@ -182,6 +182,21 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
                             notifyDelegate -= (COMDataChildrenEventHandler)invocationDelegates[index];
                         }
                     }
+                    if (removedCount > 0)
+                    {
+                        switch (type)
+                        {
+                            case DataChildrenEvent.dataChildrenCreated:
+                                dataChildrenCreatedDelegate = notifyDelegate;
+                                break;
+                            case DataChildrenEvent.dataChildrenDeleted:
+                                dataChildrenDeletedDelegate = notifyDelegate;
+                                break;
+                            case DataChildrenEvent.dataChildrenUpdated:
+                                dataChildrenUpdatedDelegate = notifyDelegate;
+                                break;
+                        }
+                    }
 
                     if (LogEvent.comNotification.isOn && removedCount > 0)
                     {

@@ -176,10 +176,6 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationAdapter
             }
             catch (Exception ex)
             {
-                if (logCallEntryExit)
-                    ComUtils.LogExit(GetType().Assembly.FullName, GetType().Name,
-                        "JobQueueNotifyAdapter.JobQueueJob" + ((bAdded) ? "Added" : "Removed"), ex);
-
                 comException = ComUtils.ParseException(ex);
             }
             finally

@@ -548,6 +548,10 @@ namespace Com2Dotnet.Tests
                 () => new ComponentControlExComToDotnetListener(job, ref ComUtils.IPMSComponentControlNotifyExGuid) { ComponentControlComponentExitedEventDelegate = a => see() }.componentExited(ref wrong, data),
                 () => new TaskControlComToDotnetListener(job, ref ComUtils.IPMSTaskControlNotifyGuid) { TaskResumedEventDelegate = a => see() }.resumed(ref wrong, data),
                 () => new TaskControlComToDotnetListener(job, ref ComUtils.IPMSTaskControlNotifyGuid) { TaskExecutedEventDelegate = (a, b) => see() }.taskExecuted(ref ComUtils.IPMSDataObjectGuid, data, ref wrong, data),
+                () => new DataAttributeComToDotnetListener(dataObject, ComUtils.IPMSDataAttributeNotifyGuid) { DataAttributeCreatedEventDelegate = (a, b, c) => see() }.onDataAttributeAdded(ref ComUtils.IPMSDataObjectGuid, data, 1, ref wrong, data),
+                () => new DataAttributeTransientComToDotnetListener(dataObject, ComUtils.IPMSDataAttributeTransientNotifyGuid) { DataAttributeTransientChangedEventDelegate = (a, b, c) => see() }.onDataAttributeTransientChanged(ref wrong, data, 1, ref ComUtils.IPMSDataAttributeValueGuid, data),
+                () => new NestedDataObjectComToDotnetListener(dataObject, ComUtils.IPMSNestedDataObjectNotifyGuid) { NestedDataObjectCreatedEventDelegate = (a, b, c) => see() }.onNestedDataObjectAdded(ref wrong, data, 1, ref ComUtils.IPMSDataObjectGuid, data),
+                () => new NestedDataObjectTransientComToDotnetListener(dataObject, ComUtils.IPMSNestedDataObjectTransientNotifyGuid) { NestedDataObjectTransientCreatedEventDelegate = (a, b, c) => see() }.onNestedDataObjectTransientAdded(ref ComUtils.IPMSDataObjectGuid, data, 1, ref wrong, data),
             };
 
             foreach (Action refusal in refusals)
@@ -559,25 +563,21 @@ namespace Com2Dotnet.Tests
             AssertSeen();
         }
 
+        // A subscriber's error reaches the COM source, as the error of a wrong IID does.
         [Fact]
-        public void DataListenersKeepTheirErrorsToThemselves()
+        public void DataListenersPassOnTheErrorsOfTheirSubscribers()
         {
-            IntPtr data = Ptr(result, ComUtils.IPMSDataObjectGuid);
-            Guid wrong = ComUtils.IPMSLongGuid;
-            new DataAttributeComToDotnetListener(dataObject, ComUtils.IPMSDataAttributeNotifyGuid) { DataAttributeCreatedEventDelegate = (a, b, c) => See("called") }
-                .onDataAttributeAdded(ref ComUtils.IPMSDataObjectGuid, data, 1, ref wrong, data);
-            new DataAttributeTransientComToDotnetListener(dataObject, ComUtils.IPMSDataAttributeTransientNotifyGuid) { DataAttributeTransientChangedEventDelegate = (a, b, c) => See("called") }
-                .onDataAttributeTransientChanged(ref wrong, data, 1, ref ComUtils.IPMSDataAttributeValueGuid, data);
-            new NestedDataObjectComToDotnetListener(dataObject, ComUtils.IPMSNestedDataObjectNotifyGuid) { NestedDataObjectRemovedEventDelegate = (a, b, c) => See("called") }
-                .onNestedDataObjectRemoved(ref wrong, data, 1, ref ComUtils.IPMSDataObjectGuid, data);
-            new NestedDataObjectTransientComToDotnetListener(dataObject, ComUtils.IPMSNestedDataObjectTransientNotifyGuid) { NestedDataObjectTransientCreatedEventDelegate = (a, b, c) => See("called") }
-                .onNestedDataObjectTransientAdded(ref ComUtils.IPMSDataObjectGuid, data, 1, ref wrong, data);
-            AssertSeen();
+            Action<string> fail = what => { See(what); throw new InvalidOperationException(); };
+            var failures = new List<Action>
+            {
+                () => new DataObjectComToDotnetListener(dataObject, ComUtils.IPMSDataObjectNotifyGuid) { DataObjectDeletedEventDelegate = roid => fail(roid) }.onDataDeleted("gone"),
+                () => new DataChildrenComToDotnetListener(dataObject, ComUtils.IPMSDataChildrenNotifyGuid) { DataChildrenCreatedEventDelegate = (parent, list) => fail(parent) }.onDataChildrenCreated("parent", 0, new string[0]),
+            };
 
-            new DataObjectComToDotnetListener(dataObject, ComUtils.IPMSDataObjectNotifyGuid) { DataObjectDeletedEventDelegate = roid => { See(roid); throw new InvalidOperationException(); } }
-                .onDataDeleted("gone");
-            new DataChildrenComToDotnetListener(dataObject, ComUtils.IPMSDataChildrenNotifyGuid) { DataChildrenUpdatedEventDelegate = (parent, list) => { See(parent); throw new InvalidOperationException(); } }
-                .onDataChildrenUpdated("parent", 0, new string[0]);
+            foreach (Action failure in failures)
+            {
+                Assert.Equal(E_FAIL, Assert.Throws<COMException>(failure).ErrorCode);
+            }
             AssertSeen("gone", "parent");
         }
     }

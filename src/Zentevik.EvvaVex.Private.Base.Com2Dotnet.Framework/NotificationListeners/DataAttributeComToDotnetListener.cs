@@ -102,6 +102,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                                      "IPMSDataAttributeNotify.onDataAttributeAdded", engineKitException);
                 }
             }
+            if (engineKitException != null)
+            {
+                throw engineKitException;
+            }
         }
 
         //---------------------------------------------------------------------------
@@ -137,6 +141,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                                      "IPMSDataAttributeNotify.onDataAttributeRemoved", engineKitException);
                 }
             }
+            if (engineKitException != null)
+            {
+                throw engineKitException;
+            }
         }
 
         //---------------------------------------------------------------------------
@@ -171,6 +179,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                     ComUtils.LogExit(this.GetType().Assembly.FullName, this.GetType().Name,
                                      "IPMSDataAttributeNotify.onDataAttributeChanged", engineKitException);
                 }
+            }
+            if (engineKitException != null)
+            {
+                throw engineKitException;
             }
         }
 

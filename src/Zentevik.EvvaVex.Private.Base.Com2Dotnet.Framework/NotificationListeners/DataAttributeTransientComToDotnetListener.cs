@@ -78,6 +78,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                      "IPMSDataAttributeTransientNotify.onDataAttributeTransientAdded", mipException);
                 }
             }
+            if (mipException != null)
+            {
+                throw mipException;
+            }
         }
 
         public virtual void onDataAttributeTransientRemoved(ref Guid iid1,
@@ -108,6 +112,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                      "IPMSDataAttributeTransientNotify.onDataAttributeTransientRemoved", mipException);
                 }
             }
+            if (mipException != null)
+            {
+                throw mipException;
+            }
         }
 
         public virtual void onDataAttributeTransientChanged(ref Guid iid1, IntPtr dataObject,
@@ -137,6 +145,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                     ComUtils.LogExit(GetType().Assembly.FullName, GetType().Name, "IPMSDataAttributeTransientNotify.onDataAttributeTransientChanged",
                      mipException);
                 }
+            }
+            if (mipException != null)
+            {
+                throw mipException;
             }
         }
 

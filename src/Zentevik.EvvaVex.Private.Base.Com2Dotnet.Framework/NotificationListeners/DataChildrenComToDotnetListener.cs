@@ -78,6 +78,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                      "IPMSDataChildrenNotify.onDataChildrenUpdated", mipException);
                 }
             }
+            if (mipException != null)
+            {
+                throw mipException;
+            }
         }
 
         public virtual void onDataChildrenUpdated(string parentROID, int n,
@@ -107,6 +111,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                      "IPMSDataChildrenNotify.onDataChildrenUpdated", mipException);
                 }
             }
+            if (mipException != null)
+            {
+                throw mipException;
+            }
         }
 
         public virtual void onDataChildrenDeleted(string parentROID, int n,
@@ -135,6 +143,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                     ComUtils.LogExit(GetType().Assembly.FullName, GetType().Name,
                      "IPMSDataChildrenNotify.onDataChildrenDeleted", mipException);
                 }
+            }
+            if (mipException != null)
+            {
+                throw mipException;
             }
         }
 

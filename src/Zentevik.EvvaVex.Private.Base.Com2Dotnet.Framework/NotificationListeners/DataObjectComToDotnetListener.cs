@@ -66,6 +66,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                      "IPMSDataObjectNotify.onDataObjectUpdated", mipException);
                 }
             }
+            if (mipException != null)
+            {
+                throw mipException;
+            }
         }
 
         public virtual void onDataUpdated(String roid)
@@ -93,6 +97,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
                     ComUtils.LogExit(GetType().Assembly.FullName, GetType().Name,
                      "IPMSDataObjectNotify.onDataObjectUpdated", mipException);
                 }
+            }
+            if (mipException != null)
+            {
+                throw mipException;
             }
         }
 

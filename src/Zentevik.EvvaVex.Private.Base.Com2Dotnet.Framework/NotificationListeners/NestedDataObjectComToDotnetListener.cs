@@ -143,6 +143,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						comToDotnetException);
 				}
 			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
+			}
 		}
 
 		/// <summary>
@@ -187,6 +191,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						comToDotnetException);
 				}
 			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
+			}
 		}
 
 		/// <summary>
@@ -229,6 +237,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						this.GetType().Name, "IPMSNestedDataObjectNotify.onNestedDataObjectChanged",
 						comToDotnetException);
 				}
+			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
 			}
 		}
 

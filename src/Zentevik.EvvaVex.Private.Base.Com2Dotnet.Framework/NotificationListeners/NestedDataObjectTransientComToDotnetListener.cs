@@ -142,6 +142,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						comToDotnetException);
 				}
 			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
+			}
 		}
 
 		/// <summary>
@@ -185,6 +189,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						comToDotnetException);
 				}
 			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
+			}
 		}
 
 		/// <summary>
@@ -227,6 +235,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework.NotificationListene
 						this.GetType().Name, "IPMSNestedDataObjectTransientNotify.onNestedDataObjectTransientChanged",
 						comToDotnetException);
 				}
+			}
+			if( comToDotnetException != null )
+			{
+				throw comToDotnetException;
 			}
 		}
 

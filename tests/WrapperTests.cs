@@ -246,6 +246,11 @@ namespace Com2Dotnet.Tests
             WeakReference comWrapper = MakeAndForget(() => ComWrapperFactory.GetWrapperForObject(pureJob));
             Assert.Equal(1, job.SinkCount(ComUtils.IPMSJobNotifyGuid));
             Collect(pureWrapper, comWrapper);
+            object retained;
+            using (InterfacePointer pointer = new InterfacePointer(new JobStub(), ComUtils.IPMSJobGuid))
+            {
+                retained = PureDotnetWrapperFactory.GetPureDotnetWrapperFor(pointer.Pointer, "CPMSJob");
+            }
 
             using (TraceCapture trace = new TraceCapture())
             using (new WallSettings("PUREDOTNETWRAPPERFACTORY=true", "PUREDOTNETFACTORYDETAILS=true", "COMWRAPPERFACTORYDETAILS=true"))
@@ -255,6 +260,7 @@ namespace Com2Dotnet.Tests
                 Assert.Equal(0, job.SinkCount(ComUtils.IPMSJobNotifyGuid));
                 Assert.Matches(@"Removing [1-9]\d*/\d+ notifyListeners", trace.Text);
                 Assert.Matches(@"INFO PUREDOTNETFACTORYDETAILS\(71200.14\): Removing [1-9]\d*/\d+ innerToWrapperCache", trace.Text);
+                Assert.Contains("Retained Type : " + retained.GetType() + "  Total number of instances : ", trace.Text);
                 Assert.Matches(@"INFO COMWRAPPERFACTORY\(71200.6\): Removing [1-9]\d*/\d+ innerToWrapperCache", trace.Text);
             }
 

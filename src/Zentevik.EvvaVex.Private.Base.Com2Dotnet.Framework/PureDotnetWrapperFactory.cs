@@ -973,7 +973,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
       try
       {
         // ### cleanup notify listeners first, else outstanding callbacks to wrapped DSesptxxx while Unadvising DSes will fail
-        enumerator = notifyListenersCache.GetEnumerator();
+        lock (notifyListenersCache)
+        {
+          enumerator = new Hashtable(notifyListenersCache).GetEnumerator();
+        }
         while (enumerator.MoveNext())
         {
           WrapperCount++;
@@ -1078,7 +1081,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
             else if (LogEvent.PUREDOTNETFACTORYDETAILS.isOn)
             {
               // Trace for debugging
-              String objectType = externComToWrapperCache[comObject].GetType().ToString();
+              String objectType = ((WeakReference)cacheEntry).Target.GetType().ToString();
               if (!htResults.ContainsKey(objectType))
               {
                 htResults[objectType] = 0;

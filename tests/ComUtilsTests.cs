@@ -60,6 +60,7 @@ namespace Com2Dotnet.Tests
 
             COMException notPresent = Assert.Throws<COMException>(() => ComUtils.ThrowNotPresentCOMException());
             Assert.IsType<NotPresentException>(ComUtils.ParseException(notPresent));
+            Assert.NotSame(notPresent, Assert.Throws<COMException>(() => ComUtils.ThrowNotPresentCOMException()));
         }
 
         [Fact]
@@ -104,14 +105,15 @@ namespace Com2Dotnet.Tests
                     ComUtils.SupportsInterface(identity, ComUtils.IPMSJobGuid), ComUtils.SupportsInterface(identity, ComUtils.IPMSPerformerGuid),
                     identities[0] == identity, identities[1] != identity,
                     ComUtils.GetHashCode(job) == wrapper.GetHashCode(), ComUtils.GetHashCode(otherJob) == wrapper.GetHashCode(),
-                    wrapper.Equals(secondWrapper), wrapper.Equals(otherWrapper));
+                    wrapper.Equals(secondWrapper), wrapper.Equals(otherWrapper),
+                    Record.Exception(() => ComUtils.GetIUnknownForObjectsForIdentity(new object[] { job, otherJob }, 2, new IntPtr[1])) is IndexOutOfRangeException);
                 ComUtils.ReleaseForIdentity(identity);
                 ComUtils.ReleaseForIdentity(identities, 2);
                 return text;
             };
 
-            Assert.Equal("False True False True False True False True True True False True False", RunOn(ApartmentState.MTA, answers));
-            Assert.Equal("True True False True False True False True True True False True False", RunOn(ApartmentState.STA, answers));
+            Assert.Equal("False True False True False True False True True True False True False True", RunOn(ApartmentState.MTA, answers));
+            Assert.Equal("True True False True False True False True True True False True False True", RunOn(ApartmentState.STA, answers));
         }
 
         [Fact]

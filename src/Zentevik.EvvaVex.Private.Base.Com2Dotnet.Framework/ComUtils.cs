@@ -663,7 +663,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
         /// </summary>
         public static void ThrowNotPresentCOMException()
         {
-            throw notPresent;
+            throw new COMException(notPresent.Message, notPresent.ErrorCode);
         }
 
         #endregion
@@ -747,7 +747,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
             {
                 Enable = ((File.Exists(SystemConstants.debugOnOffPath + SystemConstants.fileSeparator + interfaceName + "_ison")) ||
                     (LogEvent.COMCALLSTRACER.isOn && !File.Exists(SystemConstants.debugOnOffPath + SystemConstants.fileSeparator + interfaceName + "_isoff"))) ? True : False;
-                logFlags[interfaceName] = Enable;
+                lock (logFlags)
+                {
+                    logFlags[interfaceName] = Enable;
+                }
             }
             return (bool)Enable;
         }
@@ -991,7 +994,8 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 
         private static bool IsInvalidGuid(string guid)
         {
-            return Regex.IsMatch(guid, "[g-zG-Z]");
+            Guid parsed;
+            return !Guid.TryParse(guid, out parsed);
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace Zentevik.EvvaVex.Private.Base.Utilities.Threading
@@ -16,7 +18,7 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Threading
         }
 
         /// <summary>
-        /// Runs the task on an MTA thread and returns when it has finished.
+        /// Runs the task on an MTA thread and returns when it has finished; an exception of the task is thrown on.
         /// </summary>
         public static void PerformTask(Task task)
         {
@@ -26,10 +28,25 @@ namespace Zentevik.EvvaVex.Private.Base.Utilities.Threading
                 return;
             }
 
-            Thread thread = new Thread(task.Run);
+            ExceptionDispatchInfo failure = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    task.Run();
+                }
+                catch (Exception e)
+                {
+                    failure = ExceptionDispatchInfo.Capture(e);
+                }
+            });
             thread.SetApartmentState(ApartmentState.MTA);
             thread.Start();
             thread.Join();
+            if (failure != null)
+            {
+                failure.Throw();
+            }
         }
     }
 }
